@@ -1,0 +1,80 @@
+using Newtonsoft.Json;
+using System;
+using System.IO;
+using System.Threading.Tasks;
+
+namespace CommonResource.Utils
+{
+    public abstract class ConfigurationBase : ViewModelBase
+    {
+        protected abstract string FileName { get; }
+        /// <summary>
+        /// Every real change to a property schedules a save 200 ms later.
+        /// </summary>
+        protected override bool Set<T>(ref T field, T value, string propertyName = null)
+        {
+            var ret = base.Set(ref field, value, propertyName);
+            if (ret)
+                ScheduleSaving(200);
+            return ret;
+        }
+
+        /// <summary>
+        /// Any load failure, such as a missing or malformed file, is ignored and leaves the
+        /// defaults.
+        /// </summary>
+        public void Load()
+        {
+            try
+            {
+                LoadInternal();
+            }
+            catch
+            {
+            }
+        }
+
+        protected virtual void LoadInternal() => JsonConvert.PopulateObject(File.ReadAllText(FileName), this);
+
+
+        private DateTime _saveTime;
+        private Task _saveTask;
+        /// <summary>
+        /// Throttled save: each call pushes the deadline back, and only one background task exists
+        /// at a time. Write failures are retried with no limit.
+        /// </summary>
+        public Task ScheduleSaving(int throttle)
+        {
+            lock (this)
+            {
+                _saveTime = DateTime.Now.AddMilliseconds(throttle);
+                _saveTask = _saveTask ?? Task.Run(async () =>
+                {
+                    while (true)
+                    {
+                        // Reread every loop, so calls made while this task waits postpone the
+                        // write.
+                        var delay = (int)(_saveTime - DateTime.Now).TotalMilliseconds;
+                        if (delay > 0)
+                            await Task.Delay(delay);
+                        try
+                        {
+                            File.WriteAllText(FileName, JsonConvert.SerializeObject(this, Formatting.Indented));
+                            break;
+                        }
+                        catch
+                        {
+                            continue;
+                        }
+                    }
+                    lock (this)
+                    {
+                        _saveTask = null;
+                    }
+                });
+                return _saveTask;
+            }
+        }
+
+    }
+}
