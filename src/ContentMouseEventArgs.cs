@@ -25,4 +25,6 @@ namespace CommonResource
             Paint = paint;
         }
     }
+
+    public delegate void ContentMouseEventHandler(object sender, ContentMouseEventArgs e);
 }

@@ -18,4 +18,6 @@ namespace CommonResource
 
         public Rectangle ClipRect { get; set; }
     }
+
+    public delegate void ContentPaintEventHandler(object sender, ContentPaintEventArgs e);
 }

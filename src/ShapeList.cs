@@ -9,15 +9,6 @@ namespace CommonResource
     using System.Security.Cryptography;
     using Utils;
 
-    public interface IItem<out T>
-    {
-        string UndoStackId { get; set; }
-
-        string GetUndoStackId();
-
-        T Clone();
-    }
-
     public class ShapeList : List<DrawShape>, IItem<ShapeList>
     {
         public string UndoStackId { get; set; }
