@@ -625,7 +625,7 @@ namespace CommonResource
                 var r2 = Math.Abs(Height) / 2f;
                 // Area is πab with a and b the half-axes. Example: 100 × 60 px gives r1 = 50, r2 =
                 // 30 and an area of about 4712 px².
-                DrawLabel(FormatArea(Math.PI * r1 * r2, pixelsPerMeter, _UnitOfMeas) + "\n" + FormatLength(4 * ((Math.PI * r1 * r2 + (Math.Max(r1, r2) - Math.Min(r1, r2))) / (r1 + r2)), pixelsPerMeter, _UnitOfMeas));
+                DrawLabel(FormatArea(Math.PI * r1 * r2, pixelsPerMeter, _UnitOfMeas) + "\n" + FormatLength(4 * ((Math.PI * r1 * r2 + Math.Pow(Math.Max(r1, r2) - Math.Min(r1, r2), 2)) / (r1 + r2)), pixelsPerMeter, _UnitOfMeas));
             }
             else if (Shape_Type == DrawShapeType.MeasurePath)
             {

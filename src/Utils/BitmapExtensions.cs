@@ -66,7 +66,7 @@ namespace CommonResource.Utils
             var top = (int)Math.Round(((double)height - srcHeight * scale) / 2);
             var destImage = new Bitmap(width, height, format.Value);
             // Scales the DPI with the pixels so the physical print size stays the same.
-            destImage.SetResolution((float)(image.HorizontalResolution / scale), (float)(image.VerticalResolution / scale));
+            destImage.SetResolution((float)(image.HorizontalResolution * scale), (float)(image.VerticalResolution * scale));
 
             using (var gr = Graphics.FromImage(destImage))
             {

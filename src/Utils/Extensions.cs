@@ -13,13 +13,13 @@ namespace CommonResource.Utils
         public static string ToFileSizeString(this long fileSize)
         {
             var i = 0;
-            // Integer division drops the remainder, so 1536 bytes shows as "1 KB".
-            while (fileSize >= 1024 && i < SizeNames.Length - 1)
+            double size = fileSize;
+            while (size >= 1024 && i < SizeNames.Length - 1)
             {
                 i++;
-                fileSize /= 1024;
+                size /= 1024;
             }
-            return string.Format("{0:0.##} {1}", fileSize, SizeNames[i]);
+            return string.Format("{0:0.##} {1}", size, SizeNames[i]);
         }
 
         public static void ShowError(this IWin32Window owner, Exception ex, string message = null)
