@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 
 namespace CommonResource.Utils
@@ -11,7 +12,7 @@ namespace CommonResource.Utils
         /// <summary>
         /// Every real change to a property schedules a save 200 ms later.
         /// </summary>
-        protected override bool Set<T>(ref T field, T value, string propertyName = null)
+        protected override bool Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
         {
             var ret = base.Set(ref field, value, propertyName);
             if (ret)

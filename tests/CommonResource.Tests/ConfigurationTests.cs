@@ -56,7 +56,10 @@ namespace CommonResource.Tests
             Assert.False(File.Exists(Cfg("Config2.cfg")));
             Assert.Contains("\"Prefix\": \"PRE\"", File.ReadAllText(Cfg("Config3.cfg")));
 
+            string changed = null;
+            config.PropertyChanged += (s, e) => changed = e.PropertyName;
             config.Prefix = "NEW";
+            Assert.Equal("Prefix", changed);
             WaitForSave(Cfg("Config3.cfg"), "NEW");
             var reloaded = new RenlaDexConfiguration();
             reloaded.Load();
