@@ -74,7 +74,7 @@ namespace CommonResource.Example
                 return;
             _line.Width = (int)e.Point.X - _line.X;
             _line.Height = (int)e.Point.Y - _line.Y;
-            _zoomPanel.Invalidate(true);
+            _zoomPanel.SetZoom(_zoomPanel.Zoom, false);
         }
 
         private void OnContentMouseUp(object sender, ContentMouseEventArgs e)
@@ -84,7 +84,7 @@ namespace CommonResource.Example
             _line.isDrawing = false;
             _line = null;
             _undoStack.AddUndoPoint();
-            _zoomPanel.Invalidate(true);
+            _zoomPanel.SetZoom(_zoomPanel.Zoom, false);
         }
 
         protected override void OnKeyDown(KeyEventArgs e)
@@ -97,7 +97,7 @@ namespace CommonResource.Example
                 _undoStack.Current.Save(_path.AnnotationsPath(), null);
             else if (e.KeyData == Keys.F2)
                 new FormConfig(_config).ShowDialog(this);
-            _zoomPanel.Invalidate(true);
+            _zoomPanel.SetZoom(_zoomPanel.Zoom, false);
             base.OnKeyDown(e);
         }
 
