@@ -51,10 +51,13 @@ namespace CommonResource
                         writer.Write(shape.PathPoints.Count);
                     }
 
-                    writer.Write(CropInfo.OriginalImage.GetHashCode());
-                    writer.Write(CropInfo.CroppedPart.GetHashCode());
-                    writer.Write(CropInfo.Position.X);
-                    writer.Write(CropInfo.Position.Y);
+                    if (CropInfo != null)
+                    {
+                        writer.Write(CropInfo.OriginalImage.GetHashCode());
+                        writer.Write(CropInfo.CroppedPart.GetHashCode());
+                        writer.Write(CropInfo.Position.X);
+                        writer.Write(CropInfo.Position.Y);
+                    }
 
                     memoryStream.Seek(0, SeekOrigin.Begin);
                     return BitConverter.ToString(MD5.Create().ComputeHash(memoryStream)) ?? "";

@@ -30,5 +30,17 @@ namespace CommonResource.Tests
             Assert.Equal(new Rectangle(10, 20, 30, 40), new Rectangle(shape.X, shape.Y, shape.Width, shape.Height));
             Assert.False(stack.CanRedo);
         }
+
+        [Fact]
+        public void AListWithoutCropInfoCanBeUndone()
+        {
+            var stack = new ShapeListUndoStack(new ShapeList());
+
+            stack.Current.Add(new DrawShape(10, 20, DrawShapeType.Rectangle));
+            Assert.True(stack.AddUndoPoint());
+            Assert.True(stack.Undo());
+
+            Assert.Empty(stack.Current);
+        }
     }
 }
