@@ -42,7 +42,7 @@ namespace CommonResource.Utils
         private Task _saveTask;
         /// <summary>
         /// Throttled save: each call pushes the deadline back, and only one background task exists
-        /// at a time. Write failures are retried with no limit.
+        /// at a time. Write failures are retried with no limit, a throttle period apart.
         /// </summary>
         public Task ScheduleSaving(int throttle)
         {
@@ -51,6 +51,7 @@ namespace CommonResource.Utils
                 _saveTime = DateTime.Now.AddMilliseconds(throttle);
                 _saveTask = _saveTask ?? Task.Run(async () =>
                 {
+                    DateTime saveTime;
                     while (true)
                     {
                         // Reread every loop, so calls made while this task waits postpone the
@@ -58,6 +59,7 @@ namespace CommonResource.Utils
                         var delay = (int)(_saveTime - DateTime.Now).TotalMilliseconds;
                         if (delay > 0)
                             await Task.Delay(delay);
+                        saveTime = _saveTime;
                         try
                         {
                             File.WriteAllText(FileName, JsonConvert.SerializeObject(this, Formatting.Indented));
@@ -65,12 +67,17 @@ namespace CommonResource.Utils
                         }
                         catch
                         {
+                            await Task.Delay(throttle);
                             continue;
                         }
                     }
                     lock (this)
                     {
                         _saveTask = null;
+                        // A call made during the write moved the deadline but found this task
+                        // running: its change is saved by a new one.
+                        if (_saveTime != saveTime)
+                            ScheduleSaving(throttle);
                     }
                 });
                 return _saveTask;

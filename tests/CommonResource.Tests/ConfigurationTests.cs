@@ -67,6 +67,54 @@ namespace CommonResource.Tests
             Assert.Equal(85, reloaded.ImageQuality);
         }
 
+        /// <summary>
+        /// Counts the writes it is asked for; its file is a folder until the test points it at a file.
+        /// </summary>
+        private class CountingConfiguration : ConfigurationBase
+        {
+            private int _value;
+            public int Writes;
+            public string Target = Path.GetTempPath();
+            protected override string FileName
+            {
+                get
+                {
+                    Interlocked.Increment(ref Writes);
+                    return Target;
+                }
+            }
+            public int Value { get => _value; set => Set(ref _value, value); }
+        }
+
+        [Fact]
+        public void AFailedWriteIsRetriedAThrottlePeriodLater()
+        {
+            var config = new CountingConfiguration { Value = 1 };
+            Thread.Sleep(1000);
+            Assert.InRange(config.Writes, 1, 10);
+
+            var file = Path.GetTempFileName();
+            config.Target = file;
+            WaitForSave(file, "\"Value\": 1");
+            Assert.Contains("\"Value\": 1", File.ReadAllText(file));
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void AChangeMadeWhileTheFileIsWrittenIsSaved()
+        {
+            var config = new RenlaDexConfiguration { Prefix = "FIRST" };
+            // The save task takes the configuration's lock once it has written the file, so it
+            // waits here until the second change is made.
+            lock (config)
+            {
+                WaitForSave(Cfg("Config3.cfg"), "FIRST");
+                config.Prefix = "LAST";
+            }
+            WaitForSave(Cfg("Config3.cfg"), "LAST");
+            Assert.Contains("LAST", File.ReadAllText(Cfg("Config3.cfg")));
+        }
+
         [Fact]
         public void CaptureConfigurationMigratesTheOldFileAndSavesChanges()
         {
