@@ -68,7 +68,8 @@ namespace CommonResource.Tests
         }
 
         /// <summary>
-        /// Counts the writes it is asked for; its file is a folder until the test points it at a file.
+        /// Counts the writes it is asked for. Its file is a folder until the test points it at a
+        /// file.
         /// </summary>
         private class CountingConfiguration : ConfigurationBase
         {
