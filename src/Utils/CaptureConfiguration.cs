@@ -21,13 +21,13 @@ namespace CommonResource.Utils
                     // Line order is fixed by the old format; fields that fail to parse keep their
                     // defaults.
                     _comPort = sr.ReadLine();
-                    int.TryParse(sr.ReadLine(), out _baudRate);
+                    _baudRate = int.TryParse(sr.ReadLine(), out var baudRate) ? baudRate : _baudRate;
                     _camera = sr.ReadLine();
                     _microphone = sr.ReadLine();
                     _voiceEnabled = sr.ReadLine() == bool.TrueString;
-                    int.TryParse(sr.ReadLine(), out _headerSize);
-                    int.TryParse(sr.ReadLine(), out _footerSize);
-                    double.TryParse(sr.ReadLine(), out _fixedDistance);
+                    _headerSize = int.TryParse(sr.ReadLine(), out var headerSize) ? headerSize : _headerSize;
+                    _footerSize = int.TryParse(sr.ReadLine(), out var footerSize) ? footerSize : _footerSize;
+                    _fixedDistance = double.TryParse(sr.ReadLine(), out var fixedDistance) ? fixedDistance : _fixedDistance;
                     // This line and the one at 461 are skipped as placeholders.
                     sr.ReadLine();
                     _timestamp = sr.ReadLine() == bool.TrueString;

@@ -147,6 +147,20 @@ namespace CommonResource.Tests
         }
 
         [Fact]
+        public void CaptureConfigurationKeepsItsDefaultsForEmptyOldLines()
+        {
+            File.WriteAllLines(Cfg("ConfigTwain.cfg"), new[] { "COM3", "", "Cam", "Mic", "True", "", "x", "" });
+
+            var config = new CaptureConfiguration();
+            config.Load();
+
+            Assert.Equal(9600, config.BaudRate);
+            Assert.Equal(80, config.HeaderSize);
+            Assert.Equal(80, config.FooterSize);
+            Assert.Equal(91.44, config.FixedDistance);
+        }
+
+        [Fact]
         public void ToolConfigurationKeepsColoursAndFallsBackOnMalformedOnes()
         {
             var config = new ToolConfiguration();
