@@ -100,8 +100,8 @@ namespace CommonResource
                 if (value == null)
                     Image = null;
                 else
-                    using(MemoryStream ms = new MemoryStream(value))
-                        Image = new System.Drawing.Bitmap(ms);
+                    // GDI+ reads from the stream for as long as the Bitmap lives, so it stays open.
+                    Image = new System.Drawing.Bitmap(new MemoryStream(value));
             }
         }
 
