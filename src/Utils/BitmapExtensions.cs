@@ -40,7 +40,13 @@ namespace CommonResource.Utils
                     rotateFlip |= RotateFlipType.RotateNoneFlipX;
 
                 if (rotateFlip != RotateFlipType.RotateNoneFlipNone)
+                {
                     image.RotateFlip(rotateFlip);
+                    // The pixels are upright now: orientation 1 keeps a later call from turning
+                    // them again.
+                    orientationPropery.Value = BitConverter.GetBytes((ushort)1);
+                    image.SetPropertyItem(orientationPropery);
+                }
 
             }
             return image;
@@ -92,9 +98,11 @@ namespace CommonResource.Utils
                 var jpgEncoder = ImageCodecInfo.GetImageEncoders().FirstOrDefault(e => e.FormatID == ImageFormat.Jpeg.Guid)
                     ?? throw new InvalidOperationException("Image encoder was not found");
 
-                var encoderParameters = new EncoderParameters(1);
-                encoderParameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, imageQuality);
-                image.Save(fileName, jpgEncoder, encoderParameters);
+                using (var encoderParameters = new EncoderParameters(1))
+                {
+                    encoderParameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, imageQuality);
+                    image.Save(fileName, jpgEncoder, encoderParameters);
+                }
             }
             return image;
         }

@@ -44,7 +44,9 @@ namespace CommonResource.Tests
             Assert.Equal(new Size(40, 20), image.Size);
 
             image.AutoRotate();
+            Assert.Equal(new Size(20, 40), image.Size);
 
+            image.AutoRotate();
             Assert.Equal(new Size(20, 40), image.Size);
         }
 
