@@ -929,6 +929,10 @@ namespace CommonResource
                     yval += gridWidth2;
                 }
             }
+            pen.Dispose();
+            brush.Dispose();
+            drawFont.Dispose();
+            fontBrush.Dispose();
 
             // LabelPos is two characters: the first is N, S or anything else for the vertical
             // middle; the second is W, E or anything else for the horizontal middle. Shorter
@@ -978,6 +982,8 @@ namespace CommonResource
                 g.DrawEllipse(pen1, p.X - radius / 2, p.Y - radius / 2, radius, radius);
                 g.DrawEllipse(pen2, p.X - innerRadius / 2, p.Y - innerRadius / 2, innerRadius, innerRadius);
             });
+            pen1.Dispose();
+            pen2.Dispose();
         }
 
         private void DrawSelectionFrame(Graphics g, float scale, bool drawFrame, bool drawHandles, bool isEllipse)
@@ -1011,6 +1017,8 @@ namespace CommonResource
                 var points = GetControlPoints();
                 DrawControlPoints(points, g, scale, Math.Min(rect.Width, rect.Height) / 3);
             }
+            pen1.Dispose();
+            pen2.Dispose();
         }
 
         /// <summary>
@@ -1052,6 +1060,9 @@ namespace CommonResource
                     path.AddLine(points.Last().X, points.Last().Y, points.First().X, points.First().Y);
                 g.DrawPath(pen1, path);
                 g.DrawPath(pen2, path);
+                pen1.Dispose();
+                pen2.Dispose();
+                path.Dispose();
             }
         }
 
@@ -1068,6 +1079,8 @@ namespace CommonResource
             var length = Math.Sqrt((points[0].X - points[1].X) * (points[0].X - points[1].X) + (points[0].Y - points[1].Y) * (points[0].Y - points[1].Y));
             g.DrawLine(pen1, points[0], points[1]);
             g.DrawLine(pen2, points[0], points[1]);
+            pen1.Dispose();
+            pen2.Dispose();
             DrawControlPoints(points, g, scale, (float)(length / 2));
         }
 

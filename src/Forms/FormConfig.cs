@@ -45,6 +45,7 @@ namespace CommonResource.Forms
         {
             // Leaves no icon when the dialog is shown without an owner.
             Icon = Owner?.Icon;
+            base.OnActivated(e);
         }
 
         private void btnDone_Click(object sender, EventArgs e)
