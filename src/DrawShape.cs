@@ -462,12 +462,9 @@ namespace CommonResource
             // Left/Top and absolute sizes normalise a shape dragged up or left, where width or
             // height is negative, because GDI+ draws nothing for negative rectangles.
             var rect = new System.Drawing.Rectangle(Left, Top, Math.Abs(Width), Math.Abs(Height));
-            // Every style branch yields _Font_Size × 3 pixels. Example: the default 12 gives a
-            // 36-pixel font. An empty or blank font name falls back to Arial.
-            var drawFont = new System.Drawing.Font(new System.Drawing.FontFamily(string.IsNullOrWhiteSpace(_Font)? "Arial":_Font), isBold && isItalic ?
-                            _Font_Size * 3 : isBold ?
-                            _Font_Size * 3 : isItalic ?
-                            _Font_Size * 3 : _Font_Size * 3,
+            // The font is _Font_Size × 3 pixels. Example: the default 12 gives a 36-pixel font. An
+            // empty or blank font name falls back to Arial.
+            var drawFont = new System.Drawing.Font(new System.Drawing.FontFamily(string.IsNullOrWhiteSpace(_Font)? "Arial":_Font), _Font_Size * 3,
                             isBold && isItalic ?
                             System.Drawing.FontStyle.Bold | System.Drawing.FontStyle.Italic : isBold ?
                             System.Drawing.FontStyle.Bold : isItalic ?
@@ -500,8 +497,8 @@ namespace CommonResource
                     // gives lines at +50, +100 and +150. Lines start one spacing in, and the loop
                     // stops before the right edge so the border is not drawn twice. Zero or
                     // negative columns would make spacing infinite or negative.
-                    var spacing = (float)rect.Width / (float)TableColumns;
-                    var pos = (float)rect.Left + spacing;
+                    var spacing = (float)rect.Width / TableColumns;
+                    var pos = rect.Left + spacing;
                     while (pos < rect.Right)
                     {
                         g.DrawLine(pen, pos, rect.Top, pos, rect.Bottom);
@@ -510,8 +507,8 @@ namespace CommonResource
                 }
                 if (rect.Height > 0)
                 {
-                    var spacing = (float)rect.Height / (float)TableRows;
-                    var pos = (float)rect.Top + spacing;
+                    var spacing = (float)rect.Height / TableRows;
+                    var pos = rect.Top + spacing;
                     while (pos < rect.Bottom)
                     {
                         g.DrawLine(pen, rect.Left, pos, rect.Right, pos);
