@@ -737,7 +737,7 @@ namespace CommonResource
                 _Width = (int)textSizeTest.Width;
                 _Height = (int)textSizeTest.Height;
                 int x, y, width, height;
-                string debugstr;
+                string measuredText;
                 RectangleF rf;
                 Rectangle rect2;
 
@@ -782,26 +782,26 @@ namespace CommonResource
                     for (int i = 0; i < vsplit.Length; i++)
                         if (selectLength[i] > 0)
                         {
-                            debugstr = vsplit[i].Substring(0, selectStart[i]).Replace(" ", ".");
+                            measuredText = vsplit[i].Substring(0, selectStart[i]).Replace(" ", ".");
                             var gp = new System.Drawing.Drawing2D.GraphicsPath();
                             // Selection x is found from the glyph bounds of the text before the
                             // selection. Spaces become dots because GraphicsPath bounds ignore
                             // blank glyphs.
-                            gp.AddString(debugstr, drawFont.FontFamily, (int)drawFont.Style, drawFont.Size, new System.Drawing.Point(0, 0), System.Drawing.StringFormat.GenericDefault);
+                            gp.AddString(measuredText, drawFont.FontFamily, (int)drawFont.Style, drawFont.Size, new System.Drawing.Point(0, 0), System.Drawing.StringFormat.GenericDefault);
                             rf = gp.GetBounds();
                             x = X + (int)(rf.Left + rf.Width + 1);
                             y = Y + vsp * i;
                             if (selectStart[i] == 0)
                             {
-                                debugstr = vsplit[i].Substring(0, 1).Replace(" ", ".");
+                                measuredText = vsplit[i].Substring(0, 1).Replace(" ", ".");
                                 var gp2 = new System.Drawing.Drawing2D.GraphicsPath();
-                                gp2.AddString(debugstr, drawFont.FontFamily, (int)drawFont.Style, drawFont.Size, new System.Drawing.Point(0, 0), System.Drawing.StringFormat.GenericDefault);
+                                gp2.AddString(measuredText, drawFont.FontFamily, (int)drawFont.Style, drawFont.Size, new System.Drawing.Point(0, 0), System.Drawing.StringFormat.GenericDefault);
                                 rf = gp2.GetBounds();
                                 x += (int)(rf.Left + 1);
                             }
-                            debugstr = vsplit[i].Substring(selectStart[i], selectLength[i]).Replace(" ", ".");
+                            measuredText = vsplit[i].Substring(selectStart[i], selectLength[i]).Replace(" ", ".");
                             var gp3 = new System.Drawing.Drawing2D.GraphicsPath();
-                            gp3.AddString(debugstr, drawFont.FontFamily, (int)drawFont.Style, drawFont.Size, new System.Drawing.Point(0, 0), System.Drawing.StringFormat.GenericDefault);
+                            gp3.AddString(measuredText, drawFont.FontFamily, (int)drawFont.Style, drawFont.Size, new System.Drawing.Point(0, 0), System.Drawing.StringFormat.GenericDefault);
                             rf = gp3.GetBounds();
                             width = (int)rf.Width;
                             height = vsp;
@@ -830,17 +830,17 @@ namespace CommonResource
                             selectStart[i] = selectIndex;
                             selectLength[i] = offset > vsplit[i].Length - selectStart[i] ? vsplit[i].Length - selectStart[i] : offset;
                             offset -= selectLength[i];
-                            debugstr = vsplit[i].Substring(0, selectStart[i]).Replace(" ", ",");
+                            measuredText = vsplit[i].Substring(0, selectStart[i]).Replace(" ", ",");
                             var gp = new System.Drawing.Drawing2D.GraphicsPath();
-                            gp.AddString(debugstr, drawFont.FontFamily, (int)drawFont.Style, drawFont.Size, new System.Drawing.Point(0, 0), System.Drawing.StringFormat.GenericDefault);
+                            gp.AddString(measuredText, drawFont.FontFamily, (int)drawFont.Style, drawFont.Size, new System.Drawing.Point(0, 0), System.Drawing.StringFormat.GenericDefault);
                             rf = gp.GetBounds();
                             x = X + (int)(rf.Left + rf.Width / 1.03f) - 1;
                             y = Y + vsp * i;
                             if (selectStart[i] == 0)
                             {
-                                debugstr = vsplit[i].Substring(0, 1).Replace(" ", ".");
+                                measuredText = vsplit[i].Substring(0, 1).Replace(" ", ".");
                                 var gp2 = new System.Drawing.Drawing2D.GraphicsPath();
-                                gp2.AddString(debugstr, drawFont.FontFamily, (int)drawFont.Style, drawFont.Size, new System.Drawing.Point(0, 0), System.Drawing.StringFormat.GenericDefault);
+                                gp2.AddString(measuredText, drawFont.FontFamily, (int)drawFont.Style, drawFont.Size, new System.Drawing.Point(0, 0), System.Drawing.StringFormat.GenericDefault);
                                 rf = gp2.GetBounds();
                                 x += (int)(rf.Left + 1);
                             }
@@ -857,23 +857,23 @@ namespace CommonResource
             }
             else if (Shape_Type == DrawShapeType.MeasureGrid)
             {
-                var gridWidth2 = GridWidth;
-                // pixelsPerMeterZoomed is pixels per chosen unit, or 1 for unknown units or an
+                var gridWidth = GridWidth;
+                // pixelsPerUnit is pixels per chosen unit, or 1 for unknown units or an
                 // uncalibrated image. Example: 5000 px/m in mm gives 5 px per mm, so a grid of 10
                 // mm is 50 px.
-                var pixelsPerMeterZoomed = pixelsPerMeter <= 0 ? 1 :
+                var pixelsPerUnit = pixelsPerMeter <= 0 ? 1 :
                     _UnitOfMeas == "µm" ? pixelsPerMeter / 1000000 :
                     _UnitOfMeas == "mm" ? pixelsPerMeter / 1000 :
                     _UnitOfMeas == "cm" ? pixelsPerMeter / 100 :
                     _UnitOfMeas == "in" ? pixelsPerMeter / 1000 * 25.4 : 1;
-                var gridWidthZoomed = gridWidth2 * pixelsPerMeterZoomed;
+                var gridWidthPixels = gridWidth * pixelsPerUnit;
                 // The grid step is doubled until it is at least 20 pixels, so the lines do not
                 // crowd; the label value doubles with it. This would loop forever if the step is
                 // zero or negative.
-                while (gridWidthZoomed < 20)
+                while (gridWidthPixels < 20)
                 {
-                    gridWidthZoomed *= 2;
-                    gridWidth2 *= 2;
+                    gridWidthPixels *= 2;
+                    gridWidth *= 2;
                 }
 
                 var vformat = new System.Drawing.StringFormat
@@ -884,20 +884,20 @@ namespace CommonResource
 
                 // X and Y are taken in units and scaled to pixels here. Lines are drawn only where
                 // they fall inside the clip bounds, reaching to the right and bottom of the clip.
-                var xpos = X * pixelsPerMeterZoomed;
+                var xpos = X * pixelsPerUnit;
                 var xval = 0;
                 while (xpos <= g.ClipBounds.Right)
                 {
                     if (xpos >= g.ClipBounds.Left)
                     {
-                        g.DrawLine(pen, (float)xpos, (float)(Y * pixelsPerMeterZoomed), (float)xpos, g.ClipBounds.Bottom);
+                        g.DrawLine(pen, (float)xpos, (float)(Y * pixelsPerUnit), (float)xpos, g.ClipBounds.Bottom);
 
                         if (_isGridText)
-                            g.DrawString(xval.ToString("0"), drawFont, fontBrush, new System.Drawing.PointF((float)xpos, (float)(Y * pixelsPerMeterZoomed)), vformat);
+                            g.DrawString(xval.ToString("0"), drawFont, fontBrush, new System.Drawing.PointF((float)xpos, (float)(Y * pixelsPerUnit)), vformat);
                     }
 
-                    xpos += gridWidthZoomed;
-                    xval += gridWidth2;
+                    xpos += gridWidthPixels;
+                    xval += gridWidth;
                 }
 
                 var hformat = new System.Drawing.StringFormat
@@ -906,24 +906,24 @@ namespace CommonResource
                     Alignment = System.Drawing.StringAlignment.Far
                 };
 
-                var ypos = Y * pixelsPerMeterZoomed;
+                var ypos = Y * pixelsPerUnit;
                 var yval = 0;
                 var first = true;
                 while (ypos <= g.ClipBounds.Bottom)
                 {
                     if (ypos >= g.ClipBounds.Top)
                     {
-                        g.DrawLine(pen, (float)(X * pixelsPerMeterZoomed), (float)ypos, g.ClipBounds.Right, (float)ypos);
+                        g.DrawLine(pen, (float)(X * pixelsPerUnit), (float)ypos, g.ClipBounds.Right, (float)ypos);
 
                         // The first horizontal label is skipped so the 0 does not overlap the 0 of
                         // the vertical lines at the origin.
                         if (_isGridText && !first)
-                            g.DrawString(yval.ToString("0"), drawFont, fontBrush, new System.Drawing.PointF((float)(X * pixelsPerMeterZoomed), (float)ypos), hformat);
+                            g.DrawString(yval.ToString("0"), drawFont, fontBrush, new System.Drawing.PointF((float)(X * pixelsPerUnit), (float)ypos), hformat);
                     }
 
                     first = false;
-                    ypos += gridWidthZoomed;
-                    yval += gridWidth2;
+                    ypos += gridWidthPixels;
+                    yval += gridWidth;
                 }
             }
             pen.Dispose();
