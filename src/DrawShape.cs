@@ -72,7 +72,7 @@ namespace CommonResource
         private int _GridWidth = 10;
         private bool _isGridText = true;
         private bool _ArrowHead = true;
-        private string _UnitOfMeas = "mm";
+        private string _UnitOfMeas = Units.Mm;
         public List<LineToDraw> PathPoints = new List<LineToDraw>();
         private int _TableColumns = 4;
         private int _TableRows = 4;
@@ -862,10 +862,10 @@ namespace CommonResource
                 // uncalibrated image. Example: 5000 px/m in mm gives 5 px per mm, so a grid of 10
                 // mm is 50 px.
                 var pixelsPerUnit = pixelsPerMeter <= 0 ? 1 :
-                    _UnitOfMeas == "µm" ? pixelsPerMeter / 1000000 :
-                    _UnitOfMeas == "mm" ? pixelsPerMeter / 1000 :
-                    _UnitOfMeas == "cm" ? pixelsPerMeter / 100 :
-                    _UnitOfMeas == "in" ? pixelsPerMeter / 1000 * 25.4 : 1;
+                    _UnitOfMeas == Units.Micron ? pixelsPerMeter / 1000000 :
+                    _UnitOfMeas == Units.Mm ? pixelsPerMeter / 1000 :
+                    _UnitOfMeas == Units.Cm ? pixelsPerMeter / 100 :
+                    _UnitOfMeas == Units.Inch ? pixelsPerMeter / 1000 * 25.4 : 1;
                 var gridWidthPixels = gridWidth * pixelsPerUnit;
                 // The grid step is doubled until it is at least 20 pixels, so the lines do not
                 // crowd; the label value doubles with it. This would loop forever if the step is
@@ -1282,10 +1282,10 @@ namespace CommonResource
                 var length = pixelLength / pixelsPerMeter;
                 // Units are µm, mm, cm or in. Any other unit, or pixelsPerMeter of zero or less,
                 // shows raw pixels. Example: 500 px at 5000 px/m is 0.1 m, which shows as 100 mm.
-                return units == "µm" ? $"{length * 1000000:0.#} {units}" :
-                    units == "mm" ? $"{length * 1000:0.#} {units}" :
-                    units == "cm" ? $"{length * 100:0.#} {units}" :
-                    units == "in" ? $"{length * 1000 / 25.4:0.#} {units}" : $"{pixelLength: 0.#} px";
+                return units == Units.Micron ? $"{length * 1000000:0.#} {units}" :
+                    units == Units.Mm ? $"{length * 1000:0.#} {units}" :
+                    units == Units.Cm ? $"{length * 100:0.#} {units}" :
+                    units == Units.Inch ? $"{length * 1000 / 25.4:0.#} {units}" : $"{pixelLength: 0.#} px";
             }
             return $"{pixelLength: 0.#} px";
         }
@@ -1297,10 +1297,10 @@ namespace CommonResource
                 // Area is divided by pixelsPerMeter twice because it is in square pixels, and the
                 // unit factor is squared as well.
                 var area = pixelArea / pixelsPerMeter / pixelsPerMeter;
-                return units == "µm" ? $"{area * 1000000 * 1000000:0.#} {units}²" :
-                    units == "mm" ? $"{area * 1000 * 1000:0.#} {units}²" :
-                    units == "cm" ? $"{area * 100 * 100:0.#} {units}²" :
-                    units == "in" ? $"{area * 1000 * 1000 / 25.4 / 25.4:0.#} {units}²" : $"{pixelArea: 0.#} px²";
+                return units == Units.Micron ? $"{area * 1000000 * 1000000:0.#} {units}²" :
+                    units == Units.Mm ? $"{area * 1000 * 1000:0.#} {units}²" :
+                    units == Units.Cm ? $"{area * 100 * 100:0.#} {units}²" :
+                    units == Units.Inch ? $"{area * 1000 * 1000 / 25.4 / 25.4:0.#} {units}²" : $"{pixelArea: 0.#} px²";
             }
             return $"{pixelArea: 0.#} px²";
         }
