@@ -222,20 +222,20 @@ namespace CommonResource
                 Zoom = this.Zoom,
                 ContentSize = ContentSize,
                 SrcRectF = new RectangleF(
-                        _hScrollBar.Visible ? ((float)_hScrollBar.Value) / Zoom : 0,
-                        _vScrollBar.Visible ? ((float)_vScrollBar.Value) / Zoom : 0,
-                        _hScrollBar.Visible ? ((float)_hScrollBar.LargeChange) / Zoom : ContentSize.Width,
-                        _vScrollBar.Visible ? ((float)_vScrollBar.LargeChange) / Zoom : ContentSize.Height),
+                        _hScrollBar.Visible ? _hScrollBar.Value / Zoom : 0,
+                        _vScrollBar.Visible ? _vScrollBar.Value / Zoom : 0,
+                        _hScrollBar.Visible ? _hScrollBar.LargeChange / Zoom : ContentSize.Width,
+                        _vScrollBar.Visible ? _vScrollBar.LargeChange / Zoom : ContentSize.Height),
                 DstRectF = new RectangleF(
                         _hScrollBar.Visible ? 0 : (_content.Width - ContentSize.Width * Zoom) / 2,
                         _vScrollBar.Visible ? 0 : (_content.Height - ContentSize.Height * Zoom) / 2,
                         _hScrollBar.Visible ? _hScrollBar.LargeChange : ContentSize.Width * Zoom,
                         _vScrollBar.Visible ? _vScrollBar.LargeChange : ContentSize.Height * Zoom),
                 DstRect = new Rectangle(
-                        (int)Math.Round((double)(_hScrollBar.Visible ? -_hScrollBar.Value : ((_content.Width - ContentSize.Width * Zoom) / 2))),
-                        (int)Math.Round((double)(_vScrollBar.Visible ? -_vScrollBar.Value : ((_content.Height - ContentSize.Height * Zoom) / 2))),
-                        (int)Math.Round((double)(ContentSize.Width * Zoom)),
-                        (int)Math.Round((double)(ContentSize.Height * Zoom))),
+                        (int)Math.Round(_hScrollBar.Visible ? -_hScrollBar.Value : ((_content.Width - ContentSize.Width * Zoom) / 2)),
+                        (int)Math.Round(_vScrollBar.Visible ? -_vScrollBar.Value : ((_content.Height - ContentSize.Height * Zoom) / 2)),
+                        (int)Math.Round(ContentSize.Width * Zoom),
+                        (int)Math.Round(ContentSize.Height * Zoom)),
                 ClipRect = _content.ClientRectangle
             };
 
@@ -360,15 +360,15 @@ namespace CommonResource
         /// </summary>
         public PointF PointToContent(Point screenPoint)
         {
-            var tmpPoint = this._content.PointToClient(screenPoint);
+            var clientPoint = this._content.PointToClient(screenPoint);
             return new PointF
             (
                 x: _hScrollBar.Visible
-                    ? (tmpPoint.X + _hScrollBar.Value) / Zoom
-                    : (tmpPoint.X - (_content.Width - ContentSize.Width * Zoom) / 2) / Zoom,
+                    ? (clientPoint.X + _hScrollBar.Value) / Zoom
+                    : (clientPoint.X - (_content.Width - ContentSize.Width * Zoom) / 2) / Zoom,
                 y: _vScrollBar.Visible
-                    ? (tmpPoint.Y + _vScrollBar.Value) / Zoom
-                    : (tmpPoint.Y - (_content.Height - ContentSize.Height * Zoom) / 2) / Zoom
+                    ? (clientPoint.Y + _vScrollBar.Value) / Zoom
+                    : (clientPoint.Y - (_content.Height - ContentSize.Height * Zoom) / 2) / Zoom
             );
         }
 
