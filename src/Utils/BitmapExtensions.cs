@@ -24,9 +24,9 @@ namespace CommonResource.Utils
         {
             if (image.PropertyIdList.Contains(EXIF_ORIENTATION_ID))
             {
-                var orientationPropery = image.GetPropertyItem(EXIF_ORIENTATION_ID);
+                var orientationProperty = image.GetPropertyItem(EXIF_ORIENTATION_ID);
                 // The tag is stored as a 16-bit value.
-                int val = BitConverter.ToUInt16(orientationPropery.Value, 0);
+                int val = BitConverter.ToUInt16(orientationProperty.Value, 0);
                 var rotateFlip = RotateFlipType.RotateNoneFlipNone;
 
                 if (val == 3 || val == 4)
@@ -44,8 +44,8 @@ namespace CommonResource.Utils
                     image.RotateFlip(rotateFlip);
                     // The pixels are upright now: orientation 1 keeps a later call from turning
                     // them again.
-                    orientationPropery.Value = BitConverter.GetBytes((ushort)1);
-                    image.SetPropertyItem(orientationPropery);
+                    orientationProperty.Value = BitConverter.GetBytes((ushort)1);
+                    image.SetPropertyItem(orientationProperty);
                 }
 
             }
