@@ -28,7 +28,7 @@ namespace CommonResource.Utils
                     _headerSize = int.TryParse(sr.ReadLine(), out var headerSize) ? headerSize : _headerSize;
                     _footerSize = int.TryParse(sr.ReadLine(), out var footerSize) ? footerSize : _footerSize;
                     _fixedDistance = double.TryParse(sr.ReadLine(), out var fixedDistance) ? fixedDistance : _fixedDistance;
-                    // This line and the one at 461 are skipped as placeholders.
+                    // This line and the one after FreeArm are skipped as placeholders.
                     sr.ReadLine();
                     _timestamp = sr.ReadLine() == bool.TrueString;
                     _freeArm = sr.ReadLine() == bool.TrueString;
