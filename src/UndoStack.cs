@@ -105,7 +105,7 @@ namespace CommonResource
         {
             return $"{_initialItem}\n--------\n{string.Join("\n", _undoStack.Reverse())}\n  ===> {Current}\n{string.Join("\n", _redoStack)}";
         }
-        }
+    }
 
     public class ShapeListUndoStack : UndoStack<ShapeList>
     {
